@@ -1,0 +1,65 @@
+using Castle.DynamicProxy;
+using SysaLix.Common;
+using SysaLix.Log;
+using System;
+
+namespace SysaLix.Authority.DynamicProxy
+{
+    [Serializable]
+    public class ActionLogInterceptor : BaseProxyInterceptor
+    {
+        /// <summary>
+        /// Exceptions are logged and then swallowed, so the caller receives the default return
+        /// value instead of the exception.
+        /// </summary>
+        protected override void OnNextProceed(IInvocation invocation)
+        {
+            try
+            {
+                invocation.Proceed();
+            }
+            catch (Exception ex)
+            {
+                var auth = GetMethodAttribute<ActionLogAttribute>(invocation);
+                LoggerHelper.Error($"{auth?.Content} DynamicProxy Interceptor OnNextProceed {invocation.InvocationTarget.GetType().Name}, Method: {invocation.Method?.Name},  Error: {ex.Message}", ex);
+
+                if (auth != null && auth.LogToDb)
+                {
+                    DbLogger.Error($"{auth.Content} 出错: {ex.Message}", ex);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Logs only methods that return ActionResult; any other return value is ignored.
+        /// </summary>
+        protected override void AfterProceed(IInvocation invocation)
+        {
+            var result = invocation.ReturnValue;
+            var auth = GetMethodAttribute<ActionLogAttribute>(invocation);
+            if (auth == null)
+                return;
+
+            if (result is ActionResult actionResult)
+            {
+                // _startTime is a field of a shared interceptor, so nested or concurrent calls
+                // overwrite each other's timing.
+                var timeSpan = DateTime.Now - _startTime;
+                var message = string.IsNullOrEmpty(actionResult.Message) ? $"{auth.Content}DynamicProxy Interceptor AfterProceed {invocation.InvocationTarget.GetType().Name},Method:{invocation.Method?.Name},ReturnValue:{result} ElaspedTime: {timeSpan}" :
+                    $"{actionResult.Message} ElapsedTime(ms):{timeSpan}";
+                if (actionResult.Success)
+                {
+                    LoggerHelper.Info(message);
+                    if (auth.LogToDb)
+                        DbLogger.Info(message);
+                }
+                else
+                {
+                    LoggerHelper.Error(message, actionResult.Exception);
+                    if (auth.LogToDb)
+                        DbLogger.Error(message, actionResult.Exception);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using Castle.DynamicProxy;
+using System;
+using System.Linq;
+using System.Reflection;
+
+namespace SysaLix.Authority.DynamicProxy
+{
+    /// <summary>
+    /// Template for interceptors: BeforeProceed is the gate, then the call runs, then AfterProceed.
+    /// An interceptor further along the chain runs only through Proceed.
+    /// </summary>
+    [Serializable]
+    public abstract class BaseProxyInterceptor : MarshalByRefObject, IInterceptor
+    {
+        protected DateTime _startTime = DateTime.Now;
+
+        public virtual void Intercept(IInvocation invocation)
+        {
+            _startTime = DateTime.Now;
+            // A denied call returns without running, so its return value stays the default for its
+            // type.
+            if (!BeforeProceed(invocation))
+            {
+                return;
+            }
+            OnNextProceed(invocation);
+            AfterProceed(invocation);
+        }
+
+        protected virtual bool BeforeProceed(IInvocation invocation)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// By default exceptions from the target are swallowed.
+        /// </summary>
+        protected virtual void OnNextProceed(IInvocation invocation)
+        {
+            try
+            {
+                invocation.Proceed();
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        protected virtual void AfterProceed(IInvocation invocation)
+        {
+        }
+
+        /// <summary>
+        /// Looks at the target method first so that attributes on the implementation are found;
+        /// inherited attributes are not included.
+        /// </summary>
+        protected T GetMethodAttribute<T>(IInvocation invocation) where T : Attribute
+        {
+            return (invocation.MethodInvocationTarget != null ? invocation.MethodInvocationTarget : invocation.Method).GetCustomAttributes(false).OfType<T>().FirstOrDefault();
+        }
+    }
+}
