@@ -19,4 +19,16 @@ namespace SysaLix.Authority.AppService
     {
         void SearchAll();
     }
+
+    public interface IRoleRepository : IRepository<Role>
+    {
+    }
+
+    public interface IOperationLogRepository : IRepository<OperationLog>
+    {
+    }
+
+    public interface IUserAppService : IApplicationService<User, int>
+    {
+    }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using SqlSugar;
+using SysaLix.Authority.Domain;
 
 namespace SysaLix.Authority.DBContext
 {
@@ -58,6 +60,22 @@ namespace SysaLix.Authority.DBContext
             // A generic type is compared through its open definition and a non-generic type as
             // itself.
             return generic == (type.IsGenericType ? type.GetGenericTypeDefinition() : type);
+        }
+
+        /// <summary>
+        /// 转换分页信息
+        /// </summary>
+        public static PageModel ToPageModel(this PageInfo pageInfo)
+        {
+            return new PageModel { PageIndex = pageInfo.PageIndex, PageSize = pageInfo.PageSize };
+        }
+
+        /// <summary>
+        /// 转换排序方式
+        /// </summary>
+        public static OrderByType ToPageOrder(this PageOrderBy orderBy)
+        {
+            return orderBy == PageOrderBy.Desc ? OrderByType.Desc : OrderByType.Asc;
         }
     }
 }

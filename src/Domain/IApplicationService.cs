@@ -3,6 +3,13 @@ using SysaLix.Common;
 namespace SysaLix.Authority.Domain
 {
     /// <summary>
+    /// 应用服务基础接口
+    /// </summary>
+    public interface IApplicationService
+    {
+    }
+
+    /// <summary>
     /// 应用服务接口
     /// </summary>
     /// <typeparam name="TEntity">实体类型</typeparam>

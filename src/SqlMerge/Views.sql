@@ -1,0 +1,1 @@
+-- Batches for DbContext.CodeFirstForGenerateViews, each ended by a line holding only GO.
