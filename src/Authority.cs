@@ -18,7 +18,7 @@ namespace SysaLix.Authority
 
         public static TClass CreateProxyForm<TClass>(TClass classInstance) where TClass : class
         {
-            return ProxyContainer.Instance.CreateClassProxyWithTarget(classInstance);
+            return ProxyContainer.Instance.CreateClassProxyWithTarget(classInstance, null);
         }
 
         public static TClass CreateProxyForm<TClass>(BaseProxyInterceptor[] interceptors, params object[] constructorArguments) where TClass : Form
@@ -68,7 +68,7 @@ namespace SysaLix.Authority
                     var assembly = Assembly.ReflectionOnlyLoadFrom(file);
                     // Skips the file unless some assembly attribute has the full name of
                     // PermissionManagerAttribute.
-                    if (!assembly.GetCustomAttributesData().Select(x => x.AttributeType.FullName).ToArray().All(x => x != customLibType))
+                    if (assembly.GetCustomAttributesData().Select(x => x.AttributeType.FullName).ToArray().All(x => x != customLibType))
                         continue;
 
                     var types = Assembly.Load(assembly.FullName).GetTypes();

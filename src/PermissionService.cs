@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 
+[assembly: SysaLix.Authority.DynamicProxy.PermissionManager("Authority")]
+
 namespace SysaLix.Authority
 {
     /// <summary>

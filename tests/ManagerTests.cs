@@ -2,8 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using SysaLix.Authority;
+using System.Windows.Forms;
 using SysaLix.Authority.Entity;
+using SysaLix.Authority.Forms;
 using SysaLix.Common;
 using Xunit;
 
@@ -34,6 +35,45 @@ namespace SysaLix.Authority.Tests
             Assert.False(manager.SwitchToRole("nobody"));
             Assert.Equal("engineer", manager.CurrentRole.Code);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void PasswordRoleSwitchesOnlyAfterTheRightPassword()
+        {
+            var manager = RoleManager.Instance;
+            manager.InitSimpleRoles();
+            manager.SwitchToRole("operator");
+            manager.Roles.Add(new SimpleRole { Code = "locked", Name = "锁定", EncryptedPassword4Switch = "5EBE2294ECD0E0F08EAB7690D2A6EE69" });
+            // Typed into the dialog in turn; null presses Cancel. A second timer closes the message
+            // box that a wrong password brings, while the first waits in it.
+            var typed = new Queue<string>(new[] { "wrong", "secret", null });
+            var stayedOpen = false;
+            using var typist = new Timer { Interval = 100 };
+            using var closer = new Timer { Interval = 100 };
+            typist.Tick += (sender, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<FrmVerifyPassword>().FirstOrDefault();
+                if (dialog == null || typed.Count == 0) return;
+                stayedOpen |= typed.Count == 2;
+                var text = typed.Dequeue();
+                if (text == null)
+                {
+                    ((Button)dialog.CancelButton).PerformClick();
+                    return;
+                }
+                dialog.Controls.OfType<TextBox>().Single().Text = text;
+                ((Button)dialog.AcceptButton).PerformClick();
+            };
+            closer.Tick += (sender, e) => Application.OpenForms.Cast<Form>().FirstOrDefault(x => x is not FrmVerifyPassword)?.Close();
+            typist.Start();
+            closer.Start();
+
+            Assert.True(manager.SwitchToRole("locked"));
+            Assert.True(stayedOpen);
+            Assert.Equal("locked", manager.CurrentRole.Code);
+            manager.SwitchToRole("operator");
+            Assert.False(manager.SwitchToRole("locked"));
+            Assert.Equal("operator", manager.CurrentRole.Code);
         }
 
         [Theory]
