@@ -284,7 +284,7 @@ namespace SqlSugar
         {
             _entityService = entityService;
             _stringDefaultLength = stringDefaultLength;
-            _objectId = $".{nameof(EntityMapping)}.{All.Count}.";
+            _objectId = $".{nameof(EntityMapping)}.{Guid.NewGuid():N}.";
             Schema = new MappingSchema();
             Schema.AddMetadataReader(this);
         }
