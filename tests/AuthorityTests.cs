@@ -49,6 +49,10 @@ namespace SysaLix.Authority.Tests
             return new ActionResult { Message = tag };
         }
 
+        [Permission("Authority.EditRole")]
+        [ActionLog("出错")]
+        public virtual ActionResult Fail(string tag) => throw new InvalidOperationException(tag);
+
         [Permission("Nope", "Authority.EditRole")]
         public virtual ActionResult NeedsBoth() => Count();
 
@@ -87,6 +91,7 @@ namespace SysaLix.Authority.Tests
 
             Assert.True(form.EditRole(tag).Success);
             Assert.True(new OperationLogRepository().Exist(x => x.Content.StartsWith(tag) && x.CreateUser == 77));
+            Assert.Equal(tag, Assert.Throws<InvalidOperationException>(() => form.Fail(tag)).Message);
             Assert.Null(form.NeedsBoth());
             Assert.Equal("Nope", permission.Denied);
             Assert.True(form.NeedsEither().Success);

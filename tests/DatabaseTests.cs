@@ -28,6 +28,11 @@ namespace SysaLix.Authority.Tests
             new UserRepository().Delete(x => true);
             new RoleRepository().Delete(x => true);
             RoleManager.Instance.InitSimpleRoles();
+            RoleManager.Instance.Roles.RemoveAt(0);
+            Assert.ThrowsAny<InvalidOperationException>(() => DbContext.CodeFirstForMergeDefaultData(true));
+            Assert.False(new RoleRepository().Exist(x => true));
+            RoleManager.Instance.InitSimpleRoles();
+            DbContext.Db.Ado.ExecuteCommand("DROP VIEW IF EXISTS RoleCodes");
             var sqlFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SqlMerge", "TestView.sql");
             File.WriteAllText(sqlFile, "CREATE OR REPLACE VIEW RoleCodes AS SELECT Code FROM Role\nGO\n");
             try

@@ -19,11 +19,13 @@ namespace SysaLix.Authority.DBContext
 
         /// <summary>
         /// The static constructor runs once per process, so the settings are read from config once
-        /// and shared by every instance. SetConnectionString changes this same shared object.
+        /// and shared by every instance. SetConnectionString changes this same shared copy.
         /// </summary>
         static DataBase()
         {
-            DefaultConnectionSettings = GetConnectionSetting();          
+            // Entries read from config are read-only, so a copy is kept for SetConnectionString.
+            var settings = GetConnectionSetting();
+            DefaultConnectionSettings = new ConnectionStringSettings(settings.Name, settings.ConnectionString, settings.ProviderName);
         }
 
         /// <summary>

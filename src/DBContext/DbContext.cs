@@ -29,7 +29,7 @@ namespace SysaLix.Authority.DBContext
             // Order matters: tables come before the views that read them, and both come before
             // seeding. All three steps run regardless of config flags.
             CodeFirstForGenerateTables(true);
-            CodeFirstForGenerateViews(false);
+            CodeFirstForGenerateViews(true);
             CodeFirstForMergeDefaultData(true);
 
             // Refreshes the role cache from the database so ids assigned during seeding are
@@ -88,8 +88,8 @@ namespace SysaLix.Authority.DBContext
             
             foreach (var item in types)
             {
-                // An assembly whose types fail to load, or whose tables fail to create, is skipped
-                // silently, and the rest still run.
+                // An assembly whose types fail to load, or whose tables fail to create, is logged
+                // and skipped, and the rest still run.
                 try
                 {
                     // Picks classes implementing IEntityBase<>, except names starting with
@@ -98,8 +98,9 @@ namespace SysaLix.Authority.DBContext
                     x.IsImplementedGeneric(typeof(IEntityBase<>))).ToArray();
                     Db.CodeFirst.SetStringDefaultLength(20).InitTables(typeList);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LoggerHelper.Error("Code First Init Tables:" + item.FullName + ",Error:" + ex.Message);
                 }
             }
         }
@@ -113,25 +114,27 @@ namespace SysaLix.Authority.DBContext
             {
                 return;
             }
+            var db = Db;
             try
             {
+                db.Ado.BeginTran();
                 // Roles are seeded only into an empty table, from the in-memory RoleManager list.
                 // Generated ids are written back so the cached roles match their rows.
-                if (Db.Queryable<Role>().Count() == 0)
+                if (db.Queryable<Role>().Count() == 0)
                 {
                     foreach (var item in RoleManager.Instance.Roles)
                     {
                         item.CreateUser = 0;
                         item.ModifyUser = 0;
 
-                        var result = Db.Insertable(item).ExecuteReturnEntity();
+                        var result = db.Insertable(item).ExecuteReturnEntity();
                         item.Id = result.Id;
                     }
                 }
 
                 // The administrator is added only when no users exist. A role with the ROLE_ADMIN
-                // code must exist, or First throws and the catch block rolls back.
-                if (Db.Queryable<User>().Count() == 0)
+                // code must exist, or First throws and the catch block rolls back the seeded roles.
+                if (db.Queryable<User>().Count() == 0)
                 {
                     User user = new User
                     {
@@ -140,17 +143,17 @@ namespace SysaLix.Authority.DBContext
                         Password = User.DefaultPassword,
                         CreateUser = 0,
                         ModifyUser = 0,
-                        RoleId = Db.Queryable<Role>().First(x => x.Code == RoleManager.Instance.ROLE_ADMIN).Id
+                        RoleId = db.Queryable<Role>().First(x => x.Code == RoleManager.Instance.ROLE_ADMIN).Id
                     };
 
-                    var result = Db.Insertable(user).ExecuteReturnEntity();
+                    var result = db.Insertable(user).ExecuteReturnEntity();
                     user.Id = result.Id;
                 }
-                Db.CommitTran();
+                db.CommitTran();
             }
             catch (Exception ex)
             {
-                Db.RollbackTran();
+                db.RollbackTran();
                 throw ex;
             }
         }
@@ -172,7 +175,7 @@ namespace SysaLix.Authority.DBContext
             foreach (var item in sqlFiles)
             {
                 // Each file is split into batches on lines equal to GO in any letter case, and
-                // each batch runs alone. Text after the last GO is not executed.
+                // each batch runs alone, as does any text after the last GO.
                 string[] views = File.ReadAllLines(item);
                 if (views.Length == 0)
                 {
@@ -190,6 +193,10 @@ namespace SysaLix.Authority.DBContext
                             continue;
                         }
                         sb.AppendLine(line);
+                    }
+                    if (!string.IsNullOrWhiteSpace(sb.ToString()))
+                    {
+                        Db.Ado.ExecuteCommand(sb.ToString());
                     }
                 }
                 catch (Exception ex)

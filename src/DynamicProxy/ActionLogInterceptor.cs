@@ -9,8 +9,7 @@ namespace SysaLix.Authority.DynamicProxy
     public class ActionLogInterceptor : BaseProxyInterceptor
     {
         /// <summary>
-        /// Exceptions are logged and then swallowed, so the caller receives the default return
-        /// value instead of the exception.
+        /// Exceptions are logged and then passed on to the caller.
         /// </summary>
         protected override void OnNextProceed(IInvocation invocation)
         {
@@ -27,6 +26,7 @@ namespace SysaLix.Authority.DynamicProxy
                 {
                     DbLogger.Error($"{auth.Content} 出错: {ex.Message}", ex);
                 }
+                throw;
             }
         }
 
@@ -42,7 +42,7 @@ namespace SysaLix.Authority.DynamicProxy
 
             if (result is ActionResult actionResult)
             {
-                // _startTime is a field of a shared interceptor, so nested or concurrent calls
+                // _startTime is a field of a shared interceptor, so calls on other threads
                 // overwrite each other's timing.
                 var timeSpan = DateTime.Now - _startTime;
                 var message = string.IsNullOrEmpty(actionResult.Message) ? $"{auth.Content}DynamicProxy Interceptor AfterProceed {invocation.InvocationTarget.GetType().Name},Method:{invocation.Method?.Name},ReturnValue:{result} ElaspedTime: {timeSpan}" :

@@ -16,7 +16,8 @@ namespace SysaLix.Authority.DynamicProxy
 
         public virtual void Intercept(IInvocation invocation)
         {
-            _startTime = DateTime.Now;
+            var startTime = DateTime.Now;
+            _startTime = startTime;
             // A denied call returns without running, so its return value stays the default for its
             // type.
             if (!BeforeProceed(invocation))
@@ -24,6 +25,8 @@ namespace SysaLix.Authority.DynamicProxy
                 return;
             }
             OnNextProceed(invocation);
+            // A nested call through this interceptor has moved _startTime on.
+            _startTime = startTime;
             AfterProceed(invocation);
         }
 
@@ -33,7 +36,7 @@ namespace SysaLix.Authority.DynamicProxy
         }
 
         /// <summary>
-        /// By default exceptions from the target are swallowed.
+        /// By default exceptions from the target reach the caller, and AfterProceed is skipped.
         /// </summary>
         protected virtual void OnNextProceed(IInvocation invocation)
         {
@@ -43,6 +46,7 @@ namespace SysaLix.Authority.DynamicProxy
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

@@ -1,1 +1,1 @@
--- Batches for DbContext.CodeFirstForGenerateViews, each ended by a line holding only GO.
+-- Batches for DbContext.CodeFirstForGenerateViews, separated by lines holding only GO.
