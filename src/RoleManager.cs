@@ -93,7 +93,7 @@ namespace SysaLix.Authority
             if (GetRoleByCode(roleCode) is SimpleRole role)
             {
                 // A role with an empty stored password switches at once, with no prompt.
-                if (role.NeedPassowrd)
+                if (role.NeedPassword)
                 {
                     using FrmVerifyPassword frmVerifyPassword = new(role);
                     frmVerifyPassword.StartPosition = FormStartPosition.CenterScreen;

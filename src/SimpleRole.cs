@@ -11,7 +11,7 @@ namespace SysaLix.Authority
         /// Derived value, so it is kept out of JSON; an empty or null password means no prompt.
         /// </summary>
         [JsonIgnore]
-        public bool NeedPassowrd
+        public bool NeedPassword
         {
             get
             {

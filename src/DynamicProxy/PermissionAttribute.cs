@@ -45,10 +45,10 @@ namespace SysaLix.Authority.DynamicProxy
         /// <summary>
         /// Defaults to writing the log to the database as well as to file.
         /// </summary>
-        public ActionLogAttribute(string content = "", bool lobToDb = true)
+        public ActionLogAttribute(string content = "", bool logToDb = true)
         {
             Content = content;
-            LogToDb = lobToDb;
+            LogToDb = logToDb;
         }
     }
 }
