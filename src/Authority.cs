@@ -33,9 +33,9 @@ namespace SysaLix.Authority
 
         public static TClass CreateProxyUserControl<TClass>(Action<TClass> propertyAction, BaseProxyInterceptor[] interceptors, params object[] constructorArguments) where TClass : UserControl
         {
-            var tc = ProxyContainer.Instance.CreateClassProxy<TClass>(interceptors, constructorArguments);
-            propertyAction?.Invoke(tc);
-            return tc;
+            var control = ProxyContainer.Instance.CreateClassProxy<TClass>(interceptors, constructorArguments);
+            propertyAction?.Invoke(control);
+            return control;
         }
 
         public static void Init()

@@ -12,16 +12,16 @@ namespace SysaLix.Authority
     {
         public List<Permission> GetPermissions()
         {
-            var powerPermission = new Permission { Code = "Authority", Name = "权限", Sequence = 0 };
+            var authorityPermission = new Permission { Code = "Authority", Name = "权限", Sequence = 0 };
             var changePassword = new Permission { Code = "Authority.ChangePassword", Name = "密码修改", Sequence = 100 };
             var editRole = new Permission { Code = "Authority.EditRole", Name = "权限设置", Sequence = 200 };
             var setPassword = new Permission { Code = "Authority.SetPassword", Name = "密码设置", Sequence = 300 };
 
-            powerPermission.Children.Add(changePassword);
-            powerPermission.Children.Add(editRole);
-            powerPermission.Children.Add(setPassword);
+            authorityPermission.Children.Add(changePassword);
+            authorityPermission.Children.Add(editRole);
+            authorityPermission.Children.Add(setPassword);
 
-            return new List<Permission> { powerPermission };
+            return new List<Permission> { authorityPermission };
         }
     }
 }

@@ -84,9 +84,9 @@ namespace SysaLix.Authority.DBContext
             }
             
             // Only assemblies already loaded into the domain are scanned.
-            var types = AppDomain.CurrentDomain.GetAssemblies();
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             
-            foreach (var item in types)
+            foreach (var assembly in assemblies)
             {
                 // An assembly whose types fail to load, or whose tables fail to create, is logged
                 // and skipped, and the rest still run.
@@ -94,13 +94,13 @@ namespace SysaLix.Authority.DBContext
                 {
                     // Picks classes implementing IEntityBase<>, except names starting with
                     // EntityBase. Strings without their own length get 20.
-                    Type[] typeList = item.GetTypes().Where(x => x.IsClass && !x.Name.StartsWith("EntityBase") &&
+                    Type[] typeList = assembly.GetTypes().Where(x => x.IsClass && !x.Name.StartsWith("EntityBase") &&
                     x.IsImplementedGeneric(typeof(IEntityBase<>))).ToArray();
                     Db.CodeFirst.SetStringDefaultLength(20).InitTables(typeList);
                 }
                 catch (Exception ex)
                 {
-                    LoggerHelper.Error("Code First Init Tables:" + item.FullName + ",Error:" + ex.Message);
+                    LoggerHelper.Error("Code First Init Tables:" + assembly.FullName + ",Error:" + ex.Message);
                 }
             }
         }
@@ -176,15 +176,15 @@ namespace SysaLix.Authority.DBContext
             {
                 // Each file is split into batches on lines equal to GO in any letter case, and
                 // each batch runs alone, as does any text after the last GO.
-                string[] views = File.ReadAllLines(item);
-                if (views.Length == 0)
+                string[] lines = File.ReadAllLines(item);
+                if (lines.Length == 0)
                 {
                     continue;
                 }
                 sb.Clear();
                 try
                 {
-                    foreach (var line in views)
+                    foreach (var line in lines)
                     {
                         if (line.ToUpper() == "GO" && sb.Length > 0)
                         {

@@ -19,12 +19,12 @@ namespace SysaLix.Authority.DynamicProxy
             }
             catch (Exception ex)
             {
-                var auth = GetMethodAttribute<ActionLogAttribute>(invocation);
-                LoggerHelper.Error($"{auth?.Content} DynamicProxy Interceptor OnNextProceed {invocation.InvocationTarget.GetType().Name}, Method: {invocation.Method?.Name},  Error: {ex.Message}", ex);
+                var actionLog = GetMethodAttribute<ActionLogAttribute>(invocation);
+                LoggerHelper.Error($"{actionLog?.Content} DynamicProxy Interceptor OnNextProceed {invocation.InvocationTarget.GetType().Name}, Method: {invocation.Method?.Name},  Error: {ex.Message}", ex);
 
-                if (auth != null && auth.LogToDb)
+                if (actionLog != null && actionLog.LogToDb)
                 {
-                    DbLogger.Error($"{auth.Content} 出错: {ex.Message}", ex);
+                    DbLogger.Error($"{actionLog.Content} 出错: {ex.Message}", ex);
                 }
                 throw;
             }
@@ -36,8 +36,8 @@ namespace SysaLix.Authority.DynamicProxy
         protected override void AfterProceed(IInvocation invocation)
         {
             var result = invocation.ReturnValue;
-            var auth = GetMethodAttribute<ActionLogAttribute>(invocation);
-            if (auth == null)
+            var actionLog = GetMethodAttribute<ActionLogAttribute>(invocation);
+            if (actionLog == null)
                 return;
 
             if (result is ActionResult actionResult)
@@ -45,18 +45,18 @@ namespace SysaLix.Authority.DynamicProxy
                 // _startTime is a field of a shared interceptor, so calls on other threads
                 // overwrite each other's timing.
                 var timeSpan = DateTime.Now - _startTime;
-                var message = string.IsNullOrEmpty(actionResult.Message) ? $"{auth.Content}DynamicProxy Interceptor AfterProceed {invocation.InvocationTarget.GetType().Name},Method:{invocation.Method?.Name},ReturnValue:{result} ElaspedTime: {timeSpan}" :
+                var message = string.IsNullOrEmpty(actionResult.Message) ? $"{actionLog.Content}DynamicProxy Interceptor AfterProceed {invocation.InvocationTarget.GetType().Name},Method:{invocation.Method?.Name},ReturnValue:{result} ElaspedTime: {timeSpan}" :
                     $"{actionResult.Message} ElapsedTime(ms):{timeSpan}";
                 if (actionResult.Success)
                 {
                     LoggerHelper.Info(message);
-                    if (auth.LogToDb)
+                    if (actionLog.LogToDb)
                         DbLogger.Info(message);
                 }
                 else
                 {
                     LoggerHelper.Error(message, actionResult.Exception);
-                    if (auth.LogToDb)
+                    if (actionLog.LogToDb)
                         DbLogger.Error(message, actionResult.Exception);
                 }
             }

@@ -19,17 +19,17 @@ namespace SysaLix.Authority.DynamicProxy
             {
                 return new IInterceptor[] { };
             }
-            List<IInterceptor> objList = new();
+            List<IInterceptor> selectedInterceptors = new();
             object[] customAttributes = method.GetCustomAttributes(false);
             if (customAttributes.OfType<PermissionAttribute>().Any())
             {
-                objList.AddRange(interceptors.Where(x => x is BasePermissionInterceptor));
+                selectedInterceptors.AddRange(interceptors.Where(x => x is BasePermissionInterceptor));
             }
             if (customAttributes.OfType<ActionLogAttribute>().Any())
             {
-                objList.AddRange(interceptors.Where(x => x is ActionLogInterceptor));
+                selectedInterceptors.AddRange(interceptors.Where(x => x is ActionLogInterceptor));
             }
-            return objList.ToArray();
+            return selectedInterceptors.ToArray();
         }
     }
 }
