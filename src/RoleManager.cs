@@ -79,8 +79,7 @@ namespace SysaLix.Authority
         public Role GetRoleByCode(string roleCode)
         {
             if (roleCode == null) return null;
-            var role = Roles.FirstOrDefault(x => x.Code == roleCode);
-            return role;
+            return Roles.FirstOrDefault(x => x.Code == roleCode);
         }
 
         /// <summary>

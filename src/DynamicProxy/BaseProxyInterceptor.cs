@@ -40,14 +40,7 @@ namespace SysaLix.Authority.DynamicProxy
         /// </summary>
         protected virtual void OnNextProceed(IInvocation invocation)
         {
-            try
-            {
-                invocation.Proceed();
-            }
-            catch (Exception)
-            {
-                throw;
-            }
+            invocation.Proceed();
         }
 
         protected virtual void AfterProceed(IInvocation invocation)

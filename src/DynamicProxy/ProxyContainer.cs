@@ -49,8 +49,7 @@ namespace SysaLix.Authority.DynamicProxy
             // An empty argument list goes to the overload for parameterless constructors.
             if (constructorArguments != null && constructorArguments.Length != 0)
             {
-                object obj = _generator.CreateClassProxy(typeof(TClass), _generationOptions, constructorArguments, interceptors);
-                return (TClass)obj;
+                return (TClass)_generator.CreateClassProxy(typeof(TClass), _generationOptions, constructorArguments, interceptors);
             }
             return _generator.CreateClassProxy<TClass>(_generationOptions, interceptors);
         }
