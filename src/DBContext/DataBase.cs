@@ -23,9 +23,10 @@ namespace SysaLix.Authority.DBContext
         /// </summary>
         static DataBase()
         {
-            // Entries read from config are read-only, so a copy is kept for SetConnectionString.
+            // Entries read from config are read-only, so a copy is kept for SetConnectionString. A
+            // DefaultConn without its entry stays null, and the constructor logs the failure.
             var settings = GetConnectionSetting();
-            DefaultConnectionSettings = new ConnectionStringSettings(settings.Name, settings.ConnectionString, settings.ProviderName);
+            DefaultConnectionSettings = settings == null ? null : new ConnectionStringSettings(settings.Name, settings.ConnectionString, settings.ProviderName);
         }
 
         /// <summary>
